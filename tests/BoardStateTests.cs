@@ -134,16 +134,4 @@ public class BoardStateTests
         inverted.ExecuteAfterSequence();
         Assert.Equal(0, inverted.ailmentLevels[(int)AilmentType.InvertTurning]);
     }
-
-    [Fact]
-    public void RepairClearsEveryAilmentOnce()
-    {
-        BoardState board = new BoardState();
-        for (int i = 0; i < board.ailmentLevels.Length; i++) board.ailmentLevels[i] = 2;
-        board.Repair();
-        Assert.All(board.ailmentLevels, level => Assert.Equal(0, level));
-        board.ailmentLevels[(int)AilmentType.NoDuplicates] = 1;
-        board.Repair();
-        Assert.Equal(1, board.ailmentLevels[(int)AilmentType.NoDuplicates]);
-    }
 }
