@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -8,15 +9,23 @@ using Xunit;
 public class BoardStateTests
 {
     /// <summary>
-    /// Puts the commands for diver 0 in the first slots and runs them as the turn does.
+    /// Puts the commands for diver 0 in the first slots.
     /// </summary>
-    private static void Run(BoardState board, params DiverCommandType[] commands)
+    private static void Send(BoardState board, params DiverCommandType[] commands)
     {
         for (int i = 0; i < commands.Length; i++)
         {
             board.commandBuffer[i].type = commands[i];
             board.commandBuffer[i].diverId = 0;
         }
+    }
+
+    /// <summary>
+    /// Sends the commands for diver 0 and runs them as the turn does.
+    /// </summary>
+    private static void Run(BoardState board, params DiverCommandType[] commands)
+    {
+        Send(board, commands);
         for (int i = 0; i < commands.Length; i++) board.ExecuteCommand(i);
     }
 
@@ -133,5 +142,49 @@ public class BoardStateTests
         Assert.Equal(FacingDirection.East, inverted.divers[0].facingDir);
         inverted.ExecuteAfterSequence();
         Assert.Equal(0, inverted.ailmentLevels[(int)AilmentType.InvertTurning]);
+    }
+
+    [Fact]
+    public void EndTurnEarlyEndsTheTurnAfterRotationsAtLevel1AndForwardsAtLevel2()
+    {
+        BoardState board = new BoardState();
+        Send(board, DiverCommandType.Forwards, DiverCommandType.RotateLeft, DiverCommandType.RotateRight);
+        board.ailmentLevels[(int)AilmentType.EndTurnEarly] = 1;
+        Assert.Equal(new[] { true, false, false }, new[] { board.ExecuteCommand(0), board.ExecuteCommand(1), board.ExecuteCommand(2) });
+        board.ailmentLevels[(int)AilmentType.EndTurnEarly] = 2;
+        Assert.Equal(new[] { false, true, true }, new[] { board.ExecuteCommand(0), board.ExecuteCommand(1), board.ExecuteCommand(2) });
+    }
+
+    [Fact]
+    public void FailedRollsRaiseOneAilmentAtATimeUpToLevel3()
+    {
+        Random.InitState(3);
+        BoardState board = new BoardState();
+        Send(board, DiverCommandType.Forwards, DiverCommandType.Forwards, DiverCommandType.Forwards, DiverCommandType.Forwards, DiverCommandType.Forwards);
+        // five commands at ReducedSuccess level 3: every roll fails
+        board.ailmentLevels[(int)AilmentType.ReducedSuccess] = 3;
+        for (int roll = 0; roll < 100; roll++)
+        {
+            int before = board.ailmentLevels.Sum();
+            board.ExecuteBeforeSequence();
+            Assert.InRange(board.ailmentLevels.Sum() - before, 0, 1);
+        }
+        Assert.All(board.ailmentLevels, level => Assert.Equal(3, level));
+    }
+
+    [Fact]
+    public void RollChanceCountsTheCommandsSent()
+    {
+        Random.InitState(3);
+        BoardState board = new BoardState();
+        // no command: no roll, even one sure to fail
+        board.ailmentLevels[(int)AilmentType.ReducedSuccess] = 3;
+        board.ExecuteBeforeSequence();
+        Assert.Equal(3, board.ailmentLevels.Sum());
+        // one command always succeeds
+        board.ailmentLevels[(int)AilmentType.ReducedSuccess] = 0;
+        Send(board, DiverCommandType.Forwards);
+        for (int roll = 0; roll < 50; roll++) board.ExecuteBeforeSequence();
+        Assert.Equal(0, board.ailmentLevels.Sum());
     }
 }

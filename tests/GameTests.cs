@@ -40,6 +40,11 @@ public class GameTests
         }
         Assert.Equal(Quaternion.AngleAxis(180, Vector3.forward), divers[2].transform.localRotation);
         Assert.Equal(CellCentre(board.endLoc), Objects(scene, "Treasure(Clone)").Single().transform.localPosition);
+        Vector3[] walls = Objects(scene, "VerticalWall(Clone)").Concat(Objects(scene, "HorizontalWall(Clone)"))
+            .Select(wall => wall.transform.localPosition).ToArray();
+        Assert.Equal(49, walls.Distinct().Count());
+        Assert.Equal(49, walls.Length);
+        Assert.Equal(7, walls.Count(wall => wall.y == 0.5f));
         for (int i = 0; i < 3; i++)
         {
             for (int j = 0; j < 5; j++) Assert.Equal("closed", Icon(scene, i, j));
@@ -99,6 +104,26 @@ public class GameTests
         Assert.Contains(board.enemy.gridPosition, board.enemySpawnLocations);
         Assert.True(kraken.activeSelf);
         Assert.Equal(CellCentre(board.enemy.gridPosition), kraken.transform.localPosition);
+    }
+
+    [Fact]
+    public void EndTurnEarlyStopsTheSequenceButEndsTheTurn()
+    {
+        for (int level = 0; level < 2; level++)
+        {
+            GameScene scene = Start();
+            scene.turnController.board.ailmentLevels[(int)AilmentType.EndTurnEarly] = level;
+            scene.hud.GetActionButton(0, 0).Click();
+            scene.hud.GetActionButton(0, 0).Click();
+            scene.hud.GetActionButton(1, 1).Click();
+            scene.hud.Transmit();
+            scene.RunFrames();
+            GameObject[] divers = Objects(scene, "Diver(Clone)");
+            Assert.Equal(Quaternion.AngleAxis(180, Vector3.forward), divers[0].transform.localRotation);
+            // diver 1 goes forward in slot 1 only when the rotation in slot 0 didn't end the turn
+            Assert.Equal(CellCentre(new Vector2Int(5, level == 0 ? 2 : 1)), divers[1].transform.localPosition);
+            Assert.Equal(2, scene.turnController.EnemySpawnDelay);
+        }
     }
 
     [Fact]

@@ -335,12 +335,13 @@ public class BoardState
     /// Execute a single command 
     /// </summary>
     /// <param name="cmdIndex">Index of the command in the buffer to execute</param>
-    public void ExecuteCommand(int cmdIndex)
+    /// <returns>false if the EndTurnEarly ailment makes this the last command of the turn</returns>
+    public bool ExecuteCommand(int cmdIndex)
     {
-        if(cmdIndex == 1  && ailmentLevels[(int)AilmentType.Slot2Disabled] > 0) return;
-        if(cmdIndex == 2  && ailmentLevels[(int)AilmentType.Slot3Disabled] > 0) return;
-        if(cmdIndex == 3  && ailmentLevels[(int)AilmentType.Slot4Disabled] > 0) return;
-        if(cmdIndex == 4  && ailmentLevels[(int)AilmentType.Slot5Disabled] > 0) return;
+        if(cmdIndex == 1  && ailmentLevels[(int)AilmentType.Slot2Disabled] > 0) return true;
+        if(cmdIndex == 2  && ailmentLevels[(int)AilmentType.Slot3Disabled] > 0) return true;
+        if(cmdIndex == 3  && ailmentLevels[(int)AilmentType.Slot4Disabled] > 0) return true;
+        if(cmdIndex == 4  && ailmentLevels[(int)AilmentType.Slot5Disabled] > 0) return true;
 
         int dupLvl = ailmentLevels[(int)AilmentType.NoDuplicates];
         if(dupLvl >= 2)
@@ -357,14 +358,14 @@ public class BoardState
             if(foundDup) 
             {
                 Debug.Log(string.Format("Skip duplicate! @ {0}", cmdIndex));
-                return;
+                return true;
             }
         }
         else if(dupLvl == 1)
         {
             if(cmdIndex > 0 && commandBuffer[cmdIndex].type == commandBuffer[cmdIndex-1].type)
             {
-                return;
+                return true;
             }
         }
         // Do the commands
@@ -376,7 +377,7 @@ public class BoardState
         {
             if(commandBuffer[cmdIndex].type == DiverCommandType.Forwards)
             {
-                return;
+                return false;
             }
         }
         else if(skipLvl == 1)
@@ -384,9 +385,10 @@ public class BoardState
             if(commandBuffer[cmdIndex].type == DiverCommandType.RotateLeft 
             || commandBuffer[cmdIndex].type == DiverCommandType.RotateRight)
             {
-                return;
+                return false;
             }
         }
+        return true;
     }
 
     private void ExecuteCommandForeals(DiverCommand cmd)
@@ -456,8 +458,9 @@ public class BoardState
         int validCommands = 0;
         for(int i =0; i < commandBuffer.Length; i++)
         {
-            if(commandBuffer[i] != null) validCommands ++;
+            if(commandBuffer[i].type != DiverCommandType.None) validCommands ++;
         }
+        if(validCommands == 0) return;
 
         // lvl 0, lvl1, lvl2, lvl3
         float[] commandRolls = new float[]{0.0f, 0.1f, 0.2f, 0.3f};
@@ -471,6 +474,8 @@ public class BoardState
         if(!rolledSuccess)
         {
             Debug.Log("Failure, new ailment");
+            int ailment = Random.Range(0, ailmentLevels.Length);
+            if(ailmentLevels[ailment] < commandRolls.Length - 1) ailmentLevels[ailment]++;
         }
     }
     /// <summary>

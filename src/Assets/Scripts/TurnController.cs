@@ -48,7 +48,7 @@ public class TurnController : MonoBehaviour
             float successCmp = successProbs[i];
             bool success = Random.value < successCmp;
             if(!success) continue;
-            board.ExecuteCommand(i);
+            bool turnGoesOn = board.ExecuteCommand(i);
 
             bool playersComplete = false;
             while(!playersComplete)
@@ -70,7 +70,7 @@ public class TurnController : MonoBehaviour
                 yield return null;
             }
 
-            
+            if(!turnGoesOn) break;
         }
 
         if(board.enemy.active)
@@ -226,7 +226,7 @@ public class TurnController : MonoBehaviour
             for(int gx = 0; gx < board.grid[gy].Length; gx++)
             {
                 Vector2 cellLoc = new Vector2(gx, gy);
-                if(gy == 0 && !board.grid[gy][gx].canMoveInDirection[0]) 
+                if(gy == board.grid.Length - 1 && !board.grid[gy][gx].canMoveInDirection[0]) 
                 {
                     Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[0]);
                     GameObject obj = Instantiate(horizontalWallPrefab, gridLoc, Quaternion.identity);
