@@ -45,12 +45,13 @@ namespace UnityEngine
         public static void RunFrame()
         {
             IEnumerator[] running = coroutines.ToArray();
-            foreach (MonoBehaviour behaviour in behaviours.ToArray().Where(b => b.gameObject.activeSelf))
+            MonoBehaviour[] active = behaviours.Where(b => b.gameObject.activeSelf).ToArray();
+            foreach (MonoBehaviour behaviour in active.Where(b => !b.started))
             {
-                if (!behaviour.started) behaviour.Send("Start");
                 behaviour.started = true;
+                behaviour.Send("Start");
             }
-            foreach (MonoBehaviour behaviour in behaviours.ToArray().Where(b => b.gameObject.activeSelf && b.started)) behaviour.Send("Update");
+            foreach (MonoBehaviour behaviour in active) behaviour.Send("Update");
             foreach (IEnumerator routine in running)
             {
                 if (!routine.MoveNext()) coroutines.Remove(routine);
