@@ -231,7 +231,7 @@ public class BoardState
 
         // Do Pathing
 
-        Vector2Int[][] paths = GetPathsToEnemies(enemy.gridPosition);
+        Vector2Int[][] paths = GetPathsToDivers(enemy.gridPosition);
         int minLength = 100000;
         int minIndex = -1;
         for(int i = 0; i < paths.Length; i++)
@@ -267,7 +267,7 @@ public class BoardState
     /// </summary>
     /// <param name="fromLoc">Start location to get path from</param>
     /// <returns>Lists of Locations to next location, or null if blocked or dead diver</returns>
-    private Vector2Int[][] GetPathsToEnemies(Vector2Int fromLoc)
+    private Vector2Int[][] GetPathsToDivers(Vector2Int fromLoc)
     {
         for(int i =0; i < grid.Length; i++)
         {
@@ -463,19 +463,19 @@ public class BoardState
         if(validCommands == 0) return;
 
         // lvl 0, lvl1, lvl2, lvl3
-        float[] commandRolls = new float[]{0.0f, 0.1f, 0.2f, 0.3f};
+        float[] levelPenalties = new float[]{0.0f, 0.1f, 0.2f, 0.3f};
 
         // 1 command, 2 command, 3 command, 4 command, 5 command
         float[] perCommandProbability = new float[]{1.0f, 0.8f, 0.5f, 0.3f, 0.2f};
         float cmdProbability = perCommandProbability[validCommands-1];
-        float roll = commandRolls[ailmentLevels[(int)AilmentType.ReducedSuccess]];
+        float penalty = levelPenalties[ailmentLevels[(int)AilmentType.ReducedSuccess]];
 
-        bool rolledSuccess = Random.value < (cmdProbability - roll);
+        bool rolledSuccess = Random.value < (cmdProbability - penalty);
         if(!rolledSuccess)
         {
             Debug.Log("Failure, new ailment");
             int ailment = Random.Range(0, ailmentLevels.Length);
-            if(ailmentLevels[ailment] < commandRolls.Length - 1) ailmentLevels[ailment]++;
+            if(ailmentLevels[ailment] < levelPenalties.Length - 1) ailmentLevels[ailment]++;
         }
     }
     /// <summary>

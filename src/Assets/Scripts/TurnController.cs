@@ -186,8 +186,8 @@ public class TurnController : MonoBehaviour
 
     private Vector3 gridToWorld(Vector2 gridSpace)
     {
-        Vector2 squareSize = new Vector2(gridSpace.x + 0.5f, gridSpace.y + 0.5f) * gridSize;
-        Vector3 result = new Vector3(squareSize.x, squareSize.y, 0);
+        Vector2 cellCenter = new Vector2(gridSpace.x + 0.5f, gridSpace.y + 0.5f) * gridSize;
+        Vector3 result = new Vector3(cellCenter.x, cellCenter.y, 0);
         Vector3 offset = new Vector3(-5f, -6.5f, 0);
         result = result + offset;
         return result;
@@ -209,9 +209,9 @@ public class TurnController : MonoBehaviour
             dirs[(int)FacingDirection.East] = Quaternion.AngleAxis(0, Vector3.forward);
             dirs[(int)FacingDirection.South] = Quaternion.AngleAxis(270, Vector3.forward);
             dirs[(int)FacingDirection.West] = Quaternion.AngleAxis(180, Vector3.forward);
-            Vector3 c = gridToWorld(board.divers[i].gridPosition);
+            Vector3 diverLoc = gridToWorld(board.divers[i].gridPosition);
             Quaternion direction = dirs[(int)board.divers[i].facingDir];
-            GameObject playerObject = Instantiate(diverPrefab, c, direction);
+            GameObject playerObject = Instantiate(diverPrefab, diverLoc, direction);
             playerObject.transform.SetParent(gameContainer, false);
             SpriteRenderer spriteRenderer = playerObject.GetComponent<SpriteRenderer>() as SpriteRenderer;
             spriteRenderer.sprite = diverTextures[i];
