@@ -89,10 +89,10 @@ public class BoardState
         canRepair = true;
         facingDirOffsets = new Vector2Int[]{Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left};
         grid = new BoardCellState[7][];
-        for(int i =0; i < 7; i++)
+        for(int i =0; i < grid.Length; i++)
         {
             grid[i] = new BoardCellState[7];
-            for(int j=0; j<7; j++)
+            for(int j=0; j<grid[i].Length; j++)
             {
                 grid[i][j] = new BoardCellState(new Vector2Int(j,i));
             }
@@ -103,13 +103,13 @@ public class BoardState
             for(int j = 0; j < grid[i].Length; j++)
             {
                 if(j == 0) 
-                    grid[i][j].canMoveInDirection[3] = false;
+                    grid[i][j].canMoveInDirection[(int)FacingDirection.West] = false;
                 if(j == grid[i].Length - 1)
-                    grid[i][j].canMoveInDirection[1] = false;
+                    grid[i][j].canMoveInDirection[(int)FacingDirection.East] = false;
                 if(i == 0)
-                    grid[i][j].canMoveInDirection[2] = false;
+                    grid[i][j].canMoveInDirection[(int)FacingDirection.South] = false;
                 if(i == grid.Length - 1)
-                    grid[i][j].canMoveInDirection[0] = false;
+                    grid[i][j].canMoveInDirection[(int)FacingDirection.North] = false;
             }
         }
 
@@ -117,7 +117,7 @@ public class BoardState
 
         enemy = new EnemyState();
         divers = new DiverState[3];
-        for(int i = 0; i < 3; i++) divers[i] = new DiverState();
+        for(int i = 0; i < divers.Length; i++) divers[i] = new DiverState();
         commandBuffer = new DiverCommand[5];
         for(int i=0; i < commandBuffer.Length; i++) commandBuffer[i] = new DiverCommand();
         int ailmentCount = System.Enum.GetNames(typeof(AilmentType)).Length;
@@ -139,13 +139,13 @@ public class BoardState
 
     private void CreateSouthWall(int cellX, int cellY)
     {
-        grid[cellY][cellX].canMoveInDirection[2] = false;
-        grid[cellY-1][cellX].canMoveInDirection[0] = false;
+        grid[cellY][cellX].canMoveInDirection[(int)FacingDirection.South] = false;
+        grid[cellY-1][cellX].canMoveInDirection[(int)FacingDirection.North] = false;
     }
     private void CreateEastWall(int cellX, int cellY)
     {
-        grid[cellY][cellX].canMoveInDirection[1] = false;
-        grid[cellY][cellX + 1].canMoveInDirection[3] = false;
+        grid[cellY][cellX].canMoveInDirection[(int)FacingDirection.East] = false;
+        grid[cellY][cellX + 1].canMoveInDirection[(int)FacingDirection.West] = false;
     }
 
     private void SetupMap1()
@@ -308,7 +308,7 @@ public class BoardState
 
 
             // traverse adjacent
-            for(int i = 0; i < 4; i++)
+            for(int i = 0; i < facingDirOffsets.Length; i++)
             {
                 if(currState.canMoveInDirection[i])
                 {

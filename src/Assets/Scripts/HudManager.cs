@@ -53,7 +53,7 @@ public class HudManager : MonoBehaviour
 
     public void Transmit()
     {
-        for(int i =0; i <5; i++)
+        for(int i =0; i <turnController.board.commandBuffer.Length; i++)
         {
             turnController.board.commandBuffer[i].type = DiverCommandType.None;
             turnController.board.commandBuffer[i].diverId = 0;

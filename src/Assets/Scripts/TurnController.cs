@@ -226,27 +226,27 @@ public class TurnController : MonoBehaviour
             for(int gx = 0; gx < board.grid[gy].Length; gx++)
             {
                 Vector2 cellLoc = new Vector2(gx, gy);
-                if(gy == board.grid.Length - 1 && !board.grid[gy][gx].canMoveInDirection[0]) 
+                if(gy == board.grid.Length - 1 && !board.grid[gy][gx].canMoveInDirection[(int)FacingDirection.North]) 
                 {
-                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[0]);
+                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[(int)FacingDirection.North]);
                     GameObject obj = Instantiate(horizontalWallPrefab, gridLoc, Quaternion.identity);
                     obj.transform.SetParent(gameContainer, false);
                 }
-                if(gx == 0 && !board.grid[gy][gx].canMoveInDirection[3])
+                if(gx == 0 && !board.grid[gy][gx].canMoveInDirection[(int)FacingDirection.West])
                 {
-                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[3]);
+                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[(int)FacingDirection.West]);
                     GameObject obj = Instantiate(verticalWallPrefab, gridLoc, Quaternion.identity);
                     obj.transform.SetParent(gameContainer, false);
                 }
-                if(!board.grid[gy][gx].canMoveInDirection[1])
+                if(!board.grid[gy][gx].canMoveInDirection[(int)FacingDirection.East])
                 {
-                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[1]);
+                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[(int)FacingDirection.East]);
                     GameObject obj = Instantiate(verticalWallPrefab, gridLoc, Quaternion.identity);
                     obj.transform.SetParent(gameContainer, false);
                 }
-                if(!board.grid[gy][gx].canMoveInDirection[2])
+                if(!board.grid[gy][gx].canMoveInDirection[(int)FacingDirection.South])
                 {
-                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[2]);
+                    Vector3 gridLoc = gridToWorld(cellLoc + cellOffsets[(int)FacingDirection.South]);
                     GameObject obj = Instantiate(horizontalWallPrefab, gridLoc, Quaternion.identity);
                     obj.transform.SetParent(gameContainer, false);
                 }
