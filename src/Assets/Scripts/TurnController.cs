@@ -34,8 +34,7 @@ public class TurnController : MonoBehaviour
             return to;
         }
         diff.Normalize();
-        Vector3 result = from + diff * maxDistance;
-        return result;
+        return from + diff * maxDistance;
 
     }
 
@@ -45,8 +44,7 @@ public class TurnController : MonoBehaviour
         for(int i =0; i<board.commandBuffer.Length; i++)
         {
             float[] successProbs = new float[]{1.0f, 0.8f, 0.5f, 0.3f, 0.2f};
-            float successCmp = successProbs[i];
-            bool success = Random.value < successCmp;
+            bool success = Random.value < successProbs[i];
             if(!success) continue;
             bool turnGoesOn = board.ExecuteCommand(i);
 
@@ -213,7 +211,7 @@ public class TurnController : MonoBehaviour
             Quaternion direction = dirs[(int)board.divers[i].facingDir];
             GameObject playerObject = Instantiate(diverPrefab, diverLoc, direction);
             playerObject.transform.SetParent(gameContainer, false);
-            SpriteRenderer spriteRenderer = playerObject.GetComponent<SpriteRenderer>() as SpriteRenderer;
+            SpriteRenderer spriteRenderer = playerObject.GetComponent<SpriteRenderer>();
             spriteRenderer.sprite = diverTextures[i];
             diverObjects[i] = playerObject;
         }
