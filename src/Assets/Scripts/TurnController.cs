@@ -184,8 +184,8 @@ public class TurnController : MonoBehaviour
 
     private Vector3 gridToWorld(Vector2 gridSpace)
     {
-        Vector2 cellCenter = new Vector2(gridSpace.x + 0.5f, gridSpace.y + 0.5f) * gridSize;
-        Vector3 result = new Vector3(cellCenter.x, cellCenter.y, 0);
+        Vector2 scaledLoc = new Vector2(gridSpace.x + 0.5f, gridSpace.y + 0.5f) * gridSize;
+        Vector3 result = new Vector3(scaledLoc.x, scaledLoc.y, 0);
         Vector3 offset = new Vector3(-5f, -6.5f, 0);
         result = result + offset;
         return result;
